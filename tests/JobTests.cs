@@ -247,12 +247,14 @@ namespace Tests
                 var second = test.Open("Second");
                 var firstDesigner = TestIde.Designer(first);
                 var secondDesigner = TestIde.Designer(second);
-                var secondContent = test.ToolContent("Project Explorer");
+                test.Ide.ActivateDocument(first);
+                var firstContent = test.ToolContent("Project Explorer");
+                test.Ide.ActivateDocument(second);
 
                 test.Ide.CloseDocument(second);
                 Assert.True(secondDesigner.IsDisposed);
                 Assert.Equal(5, test.Ide.ToolWindows.Count);
-                Assert.NotSame(secondContent, test.ToolContent("Project Explorer"));
+                Assert.Same(firstContent, test.ToolContent("Project Explorer"));
 
                 var panels = test.Ide.ToolWindows.Cast<TabPage>().Select(p => p.Controls[0]).ToList();
                 test.Ide.CloseDocument(first);

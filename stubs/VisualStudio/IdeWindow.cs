@@ -23,7 +23,7 @@ namespace VisualStudioStandIn
     /// <summary>
     /// The stand-in IDE's main window.
     /// </summary>
-    public sealed class IdeWindow : Form, IOleServiceProvider
+    public sealed class IdeWindow : Form, IOleServiceProvider, System.Windows.Forms.IMessageFilter
     {
         #region Class Member Declarations
         private readonly Dictionary<Guid, object> _services = new Dictionary<Guid, object>();
@@ -31,7 +31,7 @@ namespace VisualStudioStandIn
         private readonly Dictionary<Guid, IVsEditorFactory> _editorFactories = new Dictionary<Guid, IVsEditorFactory>();
         private readonly List<Document> _documents = new List<Document>();
         private readonly TabControl _documentTabs = new TabControl { Dock = DockStyle.Fill, Name = "Documents" };
-        private readonly TabControl _toolTabs = new TabControl { Dock = DockStyle.Right, Width = 340, Multiline = true, Name = "ToolWindows" };
+        private readonly TabControl _toolTabs = new TabControl { Dock = DockStyle.Right, Width = 430, Multiline = true, Name = "ToolWindows" };
         private readonly ListBox _solutionList = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false, Name = "Solution" };
         private readonly MenuStrip _menu = new MenuStrip();
         private readonly ContextMenuStrip _contextMenu = new ContextMenuStrip();
@@ -54,7 +54,8 @@ namespace VisualStudioStandIn
             this.Controls.AddRange(new Control[] { _documentTabs, new Splitter { Dock = DockStyle.Right }, _toolTabs, solution, _menu });
             this.MainMenuStrip = _menu;
             _documentTabs.SelectedIndexChanged += (sender, e) => RaiseDocumentWindowShow(this.ActiveDocument, 0);
-            _documentTabs.MouseUp += (sender, e) => ShowContextMenu(e.Button);
+            Application.AddMessageFilter(this);
+            this.Disposed += (sender, e) => Application.RemoveMessageFilter(this);
             _dte.Solution.Changed += (sender, e) => _solutionList.DataSource = _dte.Solution.Projects.Items.Select(p => p.FullName).ToList();
             _autoRecover.Tick += (sender, e) => RunAutoRecover();
             this.BackupFolder = Path.Combine(Path.GetTempPath(), "Backup Files");
@@ -234,6 +235,7 @@ namespace VisualStudioStandIn
             _documents.Remove(document);
             _opening = true;
             _documentTabs.TabPages.Remove(document.Page);
+            WindowFrame.Reselect(_documentTabs);
             _opening = false;
             RaiseDocumentWindowShow(this.ActiveDocument, 0);
             return true;
@@ -395,12 +397,18 @@ namespace VisualStudioStandIn
             }
         }
 
-        private void ShowContextMenu(MouseButtons button)
+        /// <summary>
+        /// Opens the context menu on a right click anywhere in the document area, the designer's own controls included.
+        /// </summary>
+        public bool PreFilterMessage(ref Message m)
         {
-            if(button == MouseButtons.Right && this.ActiveDocument != null)
+            const int WM_RBUTTONUP = 0x0205;
+            Control target = Control.FromHandle(m.HWnd);
+            if(m.Msg == WM_RBUTTONUP && this.ActiveDocument != null && target != null && (target == _documentTabs || _documentTabs.Contains(target)))
             {
                 _contextMenu.Show(Cursor.Position);
             }
+            return false;
         }
 
         private void OpenDocumentAsked()

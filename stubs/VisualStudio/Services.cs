@@ -119,7 +119,18 @@ namespace VisualStudioStandIn
         public int Hide()
         {
             _owner.TabPages.Remove(this.Page);
+            Reselect(_owner);
             return VSConstants.S_OK;
+        }
+
+        /// <summary>
+        /// Shows the selected tab again after another one was removed: Mono leaves it selected but hidden.
+        /// </summary>
+        public static void Reselect(TabControl tabs)
+        {
+            int selected = Math.Min(tabs.SelectedIndex, tabs.TabCount - 1);
+            tabs.SelectedIndex = -1;
+            tabs.SelectedIndex = selected;
         }
 
         /// <summary>
