@@ -610,16 +610,28 @@ namespace BRINENOR.LLBLGen.Pro.Gui
         /// </summary>
         private sealed class ProjectElement
         {
+            /// <summary>
+            /// Creates an element of the given kind and name.
+            /// </summary>
             public ProjectElement(string kind, string name)
             {
                 this.Kind = kind;
                 this.Name = name;
             }
 
+            /// <summary>
+            /// Gets the element's kind, one of <see cref="Kinds"/>.
+            /// </summary>
             public string Kind { get; }
 
+            /// <summary>
+            /// Gets the element's name.
+            /// </summary>
             public string Name { get; }
 
+            /// <summary>
+            /// Gets the element as the designer lists it: its name and kind.
+            /// </summary>
             public override string ToString()
             {
                 return this.Name + " (" + this.Kind + ")";

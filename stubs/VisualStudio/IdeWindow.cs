@@ -31,7 +31,7 @@ namespace VisualStudioStandIn
         private readonly Dictionary<Guid, IVsEditorFactory> _editorFactories = new Dictionary<Guid, IVsEditorFactory>();
         private readonly List<Document> _documents = new List<Document>();
         private readonly TabControl _documentTabs = new TabControl { Dock = DockStyle.Fill, Name = "Documents" };
-        private readonly TabControl _toolTabs = new TabControl { Dock = DockStyle.Right, Width = 430, Multiline = true, Name = "ToolWindows" };
+        private readonly TabControl _toolTabs = new TabControl { Dock = DockStyle.Right, Width = 480, Multiline = true, Name = "ToolWindows" };
         private readonly ListBox _solutionList = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false, Name = "Solution" };
         private readonly MenuStrip _menu = new MenuStrip();
         private readonly ContextMenuStrip _contextMenu = new ContextMenuStrip();

@@ -252,6 +252,10 @@ namespace VisualStudioStandIn
             return info.Exists ? info.LastWriteTimeUtc.Ticks + "/" + info.Length : string.Empty;
         }
 
+        /// <summary>
+        /// One advised file: its name as advised, its sink, its watcher, its last known time and size, and whether
+        /// its reports are suspended.
+        /// </summary>
         private sealed class Watch
         {
             public string FileName;
