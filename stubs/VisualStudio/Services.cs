@@ -50,15 +50,6 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>
-        /// Takes a sink for shell property changes; the stand-in's properties never change.
-        /// </summary>
-        public int AdviseShellPropertyChanges(IVsShellPropertyEvents pSink, out uint pdwCookie)
-        {
-            pdwCookie = 1;
-            return VSConstants.S_OK;
-        }
-
-        /// <summary>
         /// Gets the task context made on the UI thread.
         /// </summary>
         public object GetAsyncTaskContext()
@@ -268,32 +259,18 @@ namespace VisualStudioStandIn
 
 
     /// <summary>
-    /// Edit and save permission (SVsQueryEditQuerySave), answered from the files' read-only attribute.
+    /// Save permission (SVsQueryEditQuerySave), answered from the file's read-only attribute.
     /// </summary>
     public sealed class QueryEditQuerySave
     {
-        /// <summary>
-        /// Editing is allowed when no file is read-only.
-        /// </summary>
-        public int QueryEditFiles(uint rgfQueryEdit, int cFiles, string[] rgpszMkDocuments, uint[] rgrgf, VSQEQS_FILE_ATTRIBUTE_DATA[] rgFileInfo, out uint pfEditVerdict, out uint prgfMoreInfo)
-        {
-            pfEditVerdict = (uint)(rgpszMkDocuments.Any(IsReadOnly) ? tagVSQueryEditResult.QER_EditNotOK : tagVSQueryEditResult.QER_EditOK);
-            prgfMoreInfo = 0;
-            return VSConstants.S_OK;
-        }
-
         /// <summary>
         /// Saving is allowed unless the file is read-only, which forces a Save As.
         /// </summary>
         public int QuerySaveFile(string pszMkDocument, uint rgf, VSQEQS_FILE_ATTRIBUTE_DATA[] pFileInfo, out uint pdwQSResult)
         {
-            pdwQSResult = (uint)(IsReadOnly(pszMkDocument) ? tagVSQuerySaveResult.QSR_ForceSaveAs : tagVSQuerySaveResult.QSR_SaveOK);
+            bool readOnly = File.Exists(pszMkDocument) && new FileInfo(pszMkDocument).IsReadOnly;
+            pdwQSResult = (uint)(readOnly ? tagVSQuerySaveResult.QSR_ForceSaveAs : tagVSQuerySaveResult.QSR_SaveOK);
             return VSConstants.S_OK;
-        }
-
-        private static bool IsReadOnly(string fileName)
-        {
-            return File.Exists(fileName) && new FileInfo(fileName).IsReadOnly;
         }
     }
 
