@@ -551,6 +551,14 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>
+        /// Drops a sink for running document table events.
+        /// </summary>
+        public int UnadviseRunningDocTableEvents(uint dwCookie)
+        {
+            return _tableSinks.Remove(dwCookie) ? VSConstants.S_OK : VSConstants.E_INVALIDARG;
+        }
+
+        /// <summary>
         /// Finds an open document by its file name.
         /// </summary>
         public int FindAndLockDocument(uint dwRDTLockType, string pszMkDocument, out IVsHierarchy ppHier, out uint pitemid, out IntPtr ppunkDocData, out uint pdwCookie)
@@ -591,6 +599,15 @@ namespace VisualStudioStandIn
         {
             e.Cancel = _documents.ToList().Any(d => !CloseDocument(d));
             base.OnFormClosing(e);
+        }
+
+        /// <summary>
+        /// Closes the package once the window has closed, as the IDE does when it shuts down.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            ((IVsPackage)this.Package).Close();
+            base.OnFormClosed(e);
         }
     }
 
