@@ -680,15 +680,15 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                 return E_FAIL;
             }
 
-            // File watching and the running document table notification are refreshed only when
-            // the path actually changes, compared case-insensitively. A reload of the same file
-            // keeps the existing subscription.
+            // File watching is refreshed only when the path actually changes, compared
+            // case-insensitively. A reload of the same file keeps the existing subscription, and
+            // the running document table is told of every load.
             if (string.IsNullOrEmpty(this._fileName) || string.Compare(this._fileName, pszFilename, true, CultureInfo.CurrentCulture) != 0)
             {
                 this._fileName = pszFilename;
                 SetFileChangeNotification(pszFilename, true);
-                NotifyDocChanged();
             }
+            NotifyDocChanged();
             return S_OK;
         }
 
@@ -1096,7 +1096,8 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                             // flag stays set until the tick handler has asked the user, so further
                             // Time or Size changes in the same burst are dropped rather than
                             // queuing more dialogs. A new timer is created here, and the one from
-                            // construction or an earlier burst is not disposed.
+                            // construction or an earlier burst is disposed first.
+                            _fileChangeTrigger.Dispose();
                             _fileChangeTrigger = new System.Windows.Forms.Timer();
                             this._fileChangedTimerSet = true;
                             this._fileChangeTrigger.Interval = 1000;  //1 second. Just enough to tell the shell to go ahead...

@@ -83,7 +83,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             // Subscribing here makes OnBeforeDocumentWindowShow fire for every document, including
             // ones this package doesn't own. Those resolve to a null pane through the cookie map.
             var rdt = (IVsRunningDocumentTable)Package.GetGlobalService(typeof(SVsRunningDocumentTable));
-            // The cookie is kept for the subscription, but this class never unadvises it.
+            // The cookie is kept so that Dispose can end the subscription.
             rdt.AdviseRunningDocTableEvents(this, out _rtCookie);    
             // we don't have an active editor pane yet as there aren't any
             _activeEditorPane = null;
@@ -274,6 +274,23 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
 
             // Set the editor pane to null, to indicate no editor has the focus. This is needed for VS.NET
             SetActiveEditorPane(null);
+        }
+
+
+        /// <summary>
+        /// Ends the running document table subscription made in the constructor, so the table no
+        /// longer calls into this package once it is closed.
+        /// </summary>
+        /// <param name="disposing">True if called from Dispose and false if called from Finalize</param>
+        protected override void Dispose(bool disposing)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread("Dispose");
+            if(disposing)
+            {
+                var rdt = (IVsRunningDocumentTable)GetService(typeof(SVsRunningDocumentTable));
+                rdt?.UnadviseRunningDocTableEvents(_rtCookie);
+            }
+            base.Dispose(disposing);
         }
 
 
