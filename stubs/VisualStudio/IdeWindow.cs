@@ -545,7 +545,7 @@ namespace VisualStudioStandIn
         /// </summary>
         public int AdviseRunningDocTableEvents(IVsRunningDocTableEvents pSink, out uint pdwCookie)
         {
-            pdwCookie = (uint)_tableSinks.Count + 1;
+            pdwCookie = _tableSinks.Keys.DefaultIfEmpty().Max() + 1;
             _tableSinks[pdwCookie] = pSink;
             return VSConstants.S_OK;
         }
