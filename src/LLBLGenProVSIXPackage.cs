@@ -57,7 +57,6 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         public LLBLGenProVSIXPackage()
         {
             // Determine install location of LLBLGen Pro.
-            string oT = string.Empty;
             // Probes minor versions from 20 down to 0, so the newest installed designer wins. For
             // example, if keys for minors 6 and 7 both exist, 7 is found first and the loop stops
             // there.
@@ -66,7 +65,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                 // The key name is the root plus the minor number, so minor 7 reads the "...v5.7"
                 // key. A missing key or value yields the empty-string default, which counts as not
                 // found.
-                LLBLGenProInstallationFolder = (string)Registry.GetValue(_designerPathRoot + runner.ToString(), oT, string.Empty);
+                LLBLGenProInstallationFolder = (string)Registry.GetValue(_designerPathRoot + runner.ToString(), string.Empty, string.Empty);
                 if(!string.IsNullOrEmpty(LLBLGenProInstallationFolder))
                 {
                     // If nothing is found, this stays 0. The version-gated commands in Initialize
