@@ -385,7 +385,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             }
             // The prompt is shown only when the shell service is available. If it is missing, res
             // stays 0 and no reload happens.
-            if (res == 6)  // 6 == Yes
+            if (res == (int)VSConstants.MessageBoxResult.IDYES)
             {
                 ErrorHandler.ThrowOnFailure(((IVsPersistDocData)this).ReloadDocData(0));
             }
@@ -650,13 +650,9 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         /// </returns>
         int IPersistFileFormat.Load(string pszFilename, uint grfMode, int fReadOnly)
         {
-            const int S_OK = 0;
-            const int E_FAIL = -2147467259;
-            const int E_INVALIDARG = -2147024809;
-
             if (pszFilename == null)
             {
-                return E_INVALIDARG;
+                return VSConstants.E_INVALIDARG;
             }
 
             ThreadHelper.ThrowIfNotOnUIThread();
@@ -677,7 +673,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             if(!_integrationController.LoadProject(pszFilename))
             {
                 _isDirty = dirty;
-                return E_FAIL;
+                return VSConstants.E_FAIL;
             }
 
             // File watching is refreshed only when the path actually changes, compared
@@ -689,7 +685,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                 SetFileChangeNotification(pszFilename, true);
             }
             NotifyDocChanged();
-            return S_OK;
+            return VSConstants.S_OK;
         }
 
 
@@ -722,7 +718,6 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         int IPersistFileFormat.Save(string pszFilename, int fRemember, uint nFormatIndex)
         {
             int hr = VSConstants.S_OK;
-            const int E_FAIL = -2147467259;
             bool saveas = false;
 
             // The flag is named saveas, but it is true for a plain save: either no name was given
@@ -758,16 +753,16 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
 
                 if (!changeSaveResult)
                 {
-                    hr = E_FAIL;
+                    hr = VSConstants.E_FAIL;
                 }
             }
             catch (ArgumentException)
             {
-                hr = E_FAIL;
+                hr = VSConstants.E_FAIL;
             }
             catch (System.IO.IOException)
             {
-                hr = E_FAIL;
+                hr = VSConstants.E_FAIL;
             }
             finally
             {
@@ -779,7 +774,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                 }
             }
 
-            if (E_FAIL == hr)
+            if (VSConstants.E_FAIL == hr)
             {
                 return hr;
             }
@@ -1155,9 +1150,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
 
         int SetFileChangeNotification(string pszFileName, bool enable)
         {
-            const int E_FAIL = -2147467259;
-
-            int hr = E_FAIL;
+            int hr = VSConstants.E_FAIL;
 
             ThreadHelper.ThrowIfNotOnUIThread();
             if (this._vsFileChangeEx == null)
@@ -1181,7 +1174,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                     if (this._vsFileChangeCookie == (uint)VSConstants.VSCOOKIE_NIL)
                     {
                         // if we did not get a cookie for some reason we must return an error
-                        return E_FAIL;
+                        return VSConstants.E_FAIL;
                     }
                 }
             }
@@ -1201,8 +1194,6 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
 
         int SuspendFileChangeNotification(string pszFileName, int fSuspend)
         {
-            const int E_FAIL = -2147467259;
-
             ThreadHelper.ThrowIfNotOnUIThread();
             if (this._vsFileChangeEx == null)
             {
@@ -1218,9 +1209,9 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             {
                 // Only an exact E_FAIL from SyncFile stops the resume. Other failure codes fall
                 // through to IgnoreFile.
-                if (this._vsFileChangeEx.SyncFile(pszFileName) == E_FAIL)
+                if (this._vsFileChangeEx.SyncFile(pszFileName) == VSConstants.E_FAIL)
                 {
-                    return E_FAIL;
+                    return VSConstants.E_FAIL;
                 }
             }
 
