@@ -630,9 +630,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             // The list has the form "description\npattern\n\n". For example: "LLBLGen Pro Project
             // files (*.llblgenproj)\n*.llblgenproj\n\n".
             char c = '\x0a';  // formatlist is separated with '\n' and terminated with "\n\n", so create the string this way.
-            string temp = string.Format(CultureInfo.InvariantCulture, "LLBLGen Pro Project files (*{0}){1}*{0}{1}{1}", LLBLGenProProjectFileExtension, c);
-
-            ppszFormatList = temp;
+            ppszFormatList = string.Format(CultureInfo.InvariantCulture, "LLBLGen Pro Project files (*{0}){1}*{0}{1}{1}", LLBLGenProProjectFileExtension, c);
             return VSConstants.S_OK;
         }
 
@@ -833,7 +831,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         int IVsPersistDocData.SaveDocData(VSSAVEFLAGS dwSave, out string pbstrMkDocumentNew, out int pfSaveCanceled)
         {
             pbstrMkDocumentNew = null;
-            pfSaveCanceled = (int)0;
+            pfSaveCanceled = 0;
 
             int hr = VSConstants.S_OK;
 
@@ -1022,7 +1020,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             ThreadHelper.ThrowIfNotOnUIThread();
             // A reload reuses the current file name and passes the shell's flags through as the
             // load mode.
-            return ((IPersistFileFormat)this).Load(_fileName, grfFlags, (int)0);
+            return ((IPersistFileFormat)this).Load(_fileName, grfFlags, 0);
         }
 
 
@@ -1168,10 +1166,10 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
                 // Only one subscription is kept at a time. Enabling while a cookie is already held
                 // does nothing and returns E_FAIL, so callers must disable before re-enabling for
                 // another path.
-                if (this._vsFileChangeCookie == (uint)VSConstants.VSCOOKIE_NIL)
+                if (this._vsFileChangeCookie == VSConstants.VSCOOKIE_NIL)
                 {
                     hr = this._vsFileChangeEx.AdviseFileChange(pszFileName, (uint)(_VSFILECHANGEFLAGS.VSFILECHG_Attr | _VSFILECHANGEFLAGS.VSFILECHG_Size | _VSFILECHANGEFLAGS.VSFILECHG_Time), this, out this._vsFileChangeCookie);
-                    if (this._vsFileChangeCookie == (uint)VSConstants.VSCOOKIE_NIL)
+                    if (this._vsFileChangeCookie == VSConstants.VSCOOKIE_NIL)
                     {
                         // if we did not get a cookie for some reason we must return an error
                         return VSConstants.E_FAIL;
@@ -1180,12 +1178,12 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             }
             else
             {
-                if (this._vsFileChangeCookie != (uint)VSConstants.VSCOOKIE_NIL)
+                if (this._vsFileChangeCookie != VSConstants.VSCOOKIE_NIL)
                 {
                     hr = this._vsFileChangeEx.UnadviseFileChange(this._vsFileChangeCookie);
                     // The cookie is reset even if unadvising fails, so a later enable can
                     // subscribe again.
-                    this._vsFileChangeCookie = (uint)VSConstants.VSCOOKIE_NIL;
+                    this._vsFileChangeCookie = VSConstants.VSCOOKIE_NIL;
                 }
             }
 
