@@ -716,20 +716,19 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         int IPersistFileFormat.Save(string pszFilename, int fRemember, uint nFormatIndex)
         {
             int hr = VSConstants.S_OK;
-            bool saveas = false;
+            bool saveToCurrentFile = false;
 
-            // The flag is named saveas, but it is true for a plain save: either no name was given
-            // or the name equals the current file. In that case the current file is rewritten in
-            // place and always becomes remembered.
+            // A plain save: either no name was given or the name equals the current file. In that
+            // case the current file is rewritten in place and always becomes remembered.
             if (pszFilename == null || pszFilename == this._fileName)
             {
                 fRemember = 1;
-                saveas = true;
+                saveToCurrentFile = true;
             }
 
             ThreadHelper.ThrowIfNotOnUIThread();
 
-            if (saveas)
+            if (saveToCurrentFile)
             {
                 // Change notifications for the file are suspended while it is written here, so our
                 // own save does not come back as an external change and a reload prompt.
@@ -738,7 +737,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             bool changeSaveResult = false;
             try
             {
-                if (saveas)
+                if (saveToCurrentFile)
                 {
                     changeSaveResult = _integrationController.SaveProject();
                 }
@@ -766,7 +765,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
             {
                 // This resumes notifications even when the save throws. Resuming first syncs the
                 // file, so the write just made is not reported afterwards.
-                if (saveas)
+                if (saveToCurrentFile)
                 {
                     SuspendFileChangeNotification(pszFilename, 0);
                 }
