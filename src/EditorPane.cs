@@ -96,12 +96,12 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         private bool _backupObsolete = true;
 
         /// <summary>
-        /// Cooking used by visual stuido to track file changes.
+        /// Cookie used by visual studio to track file changes.
         /// </summary>
         private uint _vsFileChangeCookie;
 
         /// <summary>
-        /// Cooking used by visual studio to track document changes.
+        /// Cookie used by visual studio to track document changes.
         /// </summary>
         private uint _docCookie;
 
@@ -945,7 +945,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
 
         /// <summary>
         /// Gets the initial path to the document. Every new document is untitled, but this member initiates
-        ///  a call to SetUntitldDocPath(). 
+        ///  a call to SetUntitledDocPath(). 
         /// </summary>
         /// <param name="pszDocDataPath">The Doc data path.</param>
         /// <returns>S_OK if it succeeds.</returns>
@@ -1122,7 +1122,7 @@ namespace BRINENOR.LLBLGen.Pro.VSNet.LLBLGenProVSIXPackage
         /// <summary>
         /// IgnoreFileChanges controls whether physical file changes should be ignored or not. Certain scenarios require
         /// the editing directly, for example managing the classpath... When we detect those scenarios within the designer
-        /// we will temporalily disconnect the watcher component from getting notifications.
+        /// we will temporarily disconnect the watcher component from getting notifications.
         /// </summary>
         /// <param name="fIgnore">If true ignore all file changes.</param>
         /// <returns>S_OK</returns>
